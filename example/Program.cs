@@ -10,7 +10,7 @@ foreach(DataRow row in db.GetDataSet("select id,name from fruit").Tables[0].Rows
 {
 	Console.WriteLine(row["id"]+" "+row["name"]);
 }
-Console.WriteLine("found: "+db.GetDataRow("select name from fruit where id=@id",new SqlParameter("@id",2))["name"]);
+Console.WriteLine("found: "+string.Join(" ",db.GetDataRow("select id,name from fruit where id=@id",new SqlParameter("@id",2)).ItemArray));
 foreach(DataRow row in db.ExcelToDS(args[1],"Fruit$","name","price").Tables["table1"].Rows)
 {
 	Console.WriteLine(row["name"]+" "+row["price"]);
