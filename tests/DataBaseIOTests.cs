@@ -72,7 +72,7 @@ public class DataBaseIOTests
 	public void ExcelErrors()
 	{
 		DataBaseIO db=new DataBaseIO();
-		Assert.ThrowsAny<Exception>(()=>db.ExcelToDS("book.xls","Missing$","name"));
-		Assert.ThrowsAny<Exception>(()=>db.ExcelToDS("missing.xls","Fruit$","name"));
+		Assert.Throws<ArgumentException>(()=>db.ExcelToDS("book.xls","Missing$","name"));
+		Assert.Throws<FileNotFoundException>(()=>db.ExcelToDS("missing.xls","Fruit$","name"));
 	}
 }

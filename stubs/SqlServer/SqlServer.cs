@@ -8,6 +8,7 @@ using Microsoft.Data.Sqlite;
 public class SqlServer
 {
 	private static SqliteConnection db=new SqliteConnection("Data Source=:memory:");
+	private static SqliteCommand totalChanges=new SqliteCommand("select total_changes()",db);
 	private static byte[] collation={9,4,208,0,52};
 	public static int Start(int port)
 	{
@@ -113,7 +114,7 @@ public class SqlServer
 		}
 		lock(db)
 		{
-			long changes=Changes();
+			long changes=(long)totalChanges.ExecuteScalar();
 			try
 			{
 				using(SqliteDataReader d=c.ExecuteReader())
@@ -127,7 +128,7 @@ public class SqlServer
 					}
 					while(d.NextResult());
 				}
-				Done(w,16,Changes()-changes);
+				Done(w,16,(long)totalChanges.ExecuteScalar()-changes);
 			}
 			catch(Exception e)
 			{
@@ -144,10 +145,6 @@ public class SqlServer
 			}
 		}
 		return m.ToArray();
-	}
-	private static long Changes()
-	{
-		return (long)new SqliteCommand("select total_changes()",db).ExecuteScalar();
 	}
 	private static void Rows(BinaryWriter w,SqliteDataReader d)
 	{
