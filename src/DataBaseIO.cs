@@ -96,8 +96,14 @@ namespace UseDataBase
 			Open();
 			SqlDataAdapter da=new SqlDataAdapter(sqlString,myConnection);
 			DataSet ds=new DataSet();
-			da.Fill(ds);
-			Close();
+			try
+			{
+				da.Fill(ds);
+			}
+			finally
+			{
+				Close();
+			}
 			return ds;
 		}
 		/// <summary>
@@ -118,8 +124,14 @@ namespace UseDataBase
 			}
 			SqlDataAdapter da=new SqlDataAdapter(cs);
 			DataSet ds=new DataSet();
-			da.Fill(ds);
-			Close();
+			try
+			{
+				da.Fill(ds);
+			}
+			finally
+			{
+				Close();
+			}
 			return ds;
 	    }
 	    /// <summary>
@@ -242,9 +254,14 @@ namespace UseDataBase
 			myCommand = new OleDbDataAdapter(builder.ToString(), strConn);
 			ds = new DataSet();
 			// The result table is always named "table1", whatever sheet was read.
-			myCommand.Fill(ds, "table1");
-			
-			conn.Close();
+			try
+			{
+				myCommand.Fill(ds, "table1");
+			}
+			finally
+			{
+				conn.Close();
+			}
 			return ds;
 
 

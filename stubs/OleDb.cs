@@ -38,7 +38,7 @@ namespace System.Data.OleDb
 			string[] names=m.Groups[1].Value.Split(',');
 			OleDbConnection conn=new OleDbConnection(connectionString);
 			conn.Open();
-			IExcelDataReader r=conn.reader;
+			using IExcelDataReader r=conn.reader;
 			while(r.Name!=m.Groups[2].Value)
 			{
 				if(!r.NextResult())
@@ -58,7 +58,6 @@ namespace System.Data.OleDb
 			{
 				table.Rows.Add(index.Select(j=>r.GetValue(j)??DBNull.Value).ToArray());
 			}
-			conn.Close();
 			return table.Rows.Count;
 		}
 	}
