@@ -117,12 +117,12 @@ namespace UseDataBase
 			// The parameters are added to this command, so the same SqlParameter objects cannot be
 			// passed to another command while this one still holds them.
 			Open();
-			SqlCommand cs=new SqlCommand(sqlString,myConnection);
+			SqlCommand cmd=new SqlCommand(sqlString,myConnection);
 			for(int i=0; i<parameters.Length; i++)
 			{
-				cs.Parameters.Add(parameters[i]);
+				cmd.Parameters.Add(parameters[i]);
 			}
-			SqlDataAdapter da=new SqlDataAdapter(cs);
+			SqlDataAdapter da=new SqlDataAdapter(cmd);
 			DataSet ds=new DataSet();
 			try
 			{
@@ -186,10 +186,10 @@ namespace UseDataBase
 			Open();
 			try
 			{
-				SqlCommand cs=new SqlCommand(sqlString,myConnection);
+				SqlCommand cmd=new SqlCommand(sqlString,myConnection);
 				// Any failure, including a failure of the command itself, is swallowed and
 				// reported as -1, so callers must treat -1 as an error and 0 as "no rows matched".
-				i=cs.ExecuteNonQuery();
+				i=cmd.ExecuteNonQuery();
 			}
 			catch
 			{
@@ -213,12 +213,12 @@ namespace UseDataBase
 			Open();
 			try
 			{
-				SqlCommand cs=new SqlCommand(sqlString,myConnection);
+				SqlCommand cmd=new SqlCommand(sqlString,myConnection);
 				for(int j=0;j<parameters.Length;j++)
 				{
-					cs.Parameters.Add(parameters[j]);
+					cmd.Parameters.Add(parameters[j]);
 				}
-				i=cs.ExecuteNonQuery();
+				i=cmd.ExecuteNonQuery();
 			}
 			catch
 			{
