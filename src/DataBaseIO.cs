@@ -240,7 +240,7 @@ namespace UseDataBase
 			conn.Open();
 
 			
-			OleDbDataAdapter myCommand = null;
+			OleDbDataAdapter myAdapter = null;
 			DataSet ds =null;
 			// Needs at least one column name; column and sheet names are pasted into the SQL text
 			// as given.
@@ -251,12 +251,12 @@ namespace UseDataBase
 			}
 			builder.Append(" from ["+tableName+"]"); 
 			
-			myCommand = new OleDbDataAdapter(builder.ToString(), strConn);
+			myAdapter = new OleDbDataAdapter(builder.ToString(), strConn);
 			ds = new DataSet();
 			// The result table is always named "table1", whatever sheet was read.
 			try
 			{
-				myCommand.Fill(ds, "table1");
+				myAdapter.Fill(ds, "table1");
 			}
 			finally
 			{
